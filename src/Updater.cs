@@ -15,13 +15,14 @@ namespace IxleMex {
         /// Keeps the first base address that answers; while none does, Url uses the first.
         /// </summary>
         public async Task ChooseBaseAsync() {
+            if (this.chosen != null) {
+                return;
+            }
             foreach (string b in this.bases) {
-                if (this.chosen != null) {
-                    return;
-                }
                 try {
                     using (HttpResponseMessage r = await Http.GetAsync(b)) {
                         this.chosen = b;
+                        return;
                     }
                 }
                 catch { }

@@ -83,7 +83,9 @@ namespace IxleMex {
                 using (MemoryStream ms = new MemoryStream(bytes)) {
                     // The Bitmap is copied out before the stream is disposed, because an Image
                     // from FromStream needs its stream kept open.
-                    return new Bitmap(global::System.Drawing.Image.FromStream(ms));
+                    using (Image i = global::System.Drawing.Image.FromStream(ms)) {
+                        return new Bitmap(i);
+                    }
                 }
             } catch { return null; }
         }
